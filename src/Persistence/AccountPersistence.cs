@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection.Metadata;
 using CysaRio.Helpers.Data;
 using CysaRio.Helpers.PortalLogic.Persistence;
-using CysaRio.Helpers.PortalLogic.Persistence.AdoNet;
 using CysaRio.MyPolicy.Logic.Providers;
 using CysaRio.MyPolicy.Logic.Entities;
 
