@@ -42,10 +42,9 @@ public class AccountPersistence : AbstractPersistence
         {
             item.Email = row.Field<String>("Email");
         }
-        // The Username check looks at the Username column but the value is read from Email.
         if (!row.IsNullOrMissing("Username"))
         {
-            item.Username = row.Field<String>("Email");
+            item.Username = row.Field<String>("Username");
         }
         if (!row.IsNullOrMissing("PhoneNumber"))
         {

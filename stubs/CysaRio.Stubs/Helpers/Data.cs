@@ -61,15 +61,17 @@ namespace CysaRio.Helpers.Data
             DataTable table = new DataTable();
             for (int i = 0; i < reader.FieldCount; i++)
             {
-                table.Columns.Add(reader.GetName(i), IsTimestampTz(reader, i) ? typeof(DateTimeOffset) : reader.GetFieldType(i));
+                table.Columns.Add(reader.GetName(i), ColumnType(reader, i));
             }
             while (reader.Read())
             {
                 object[] values = new object[reader.FieldCount];
                 for (int i = 0; i < reader.FieldCount; i++)
                 {
+                    Type type = table.Columns[i].DataType;
                     values[i] = reader.IsDBNull(i) ? DBNull.Value
-                        : IsTimestampTz(reader, i) ? reader.GetFieldValue<DateTimeOffset>(i) : reader.GetValue(i);
+                        : type == typeof(DateTimeOffset) ? reader.GetFieldValue<DateTimeOffset>(i)
+                        : type == typeof(DateTime) ? reader.GetFieldValue<DateTime>(i) : reader.GetValue(i);
                 }
                 table.Rows.Add(values);
             }
@@ -92,9 +94,18 @@ namespace CysaRio.Helpers.Data
             return command.ExecuteNonQuery();
         }
 
-        private static bool IsTimestampTz(NpgsqlDataReader reader, int i)
+        /// <summary>
+        /// The code reads a timestamptz column with Field&lt;DateTimeOffset&gt;, and a date column, as
+        /// SqlClient gives it, with Field&lt;DateTime&gt;; every other column is as Npgsql gives it.
+        /// </summary>
+        private static Type ColumnType(NpgsqlDataReader reader, int i)
         {
-            return reader.GetDataTypeName(i) == "timestamp with time zone";
+            return reader.GetDataTypeName(i) switch
+            {
+                "timestamp with time zone" => typeof(DateTimeOffset),
+                "date" => typeof(DateTime),
+                _ => reader.GetFieldType(i)
+            };
         }
 
         /// <summary>
