@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Runs a command beside a throwaway PostgreSQL cluster, which stands in for the portal's SQL Server,
-# then stops it and exits with the command's code. Usage: stubs/run.sh COMMAND [ARGS...]
+# and the stand-in server for Twilio, SendGrid and Paycloud (stubs/StandIn), then stops both and
+# exits with the command's code. Usage: stubs/run.sh COMMAND [ARGS...]
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 pg=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
@@ -21,7 +22,9 @@ as_postgres() {
 data=$(mktemp -d)
 [ "$(id -u)" != 0 ] || chown postgres "$data"
 db_port=$(free_port)
+standin=
 stop() {
+    [ -z "$standin" ] || kill "$standin" 2>/dev/null || true
     as_postgres "$pg/pg_ctl" -D "$data/db" -m fast stop >/dev/null 2>&1 || true
     rm -rf "$data"
 }
@@ -34,6 +37,18 @@ psql() { "$pg/psql" -X -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$db_port" -U postg
 psql -d postgres -c "CREATE DATABASE portal"
 psql -d portal -f "$root/src/Database/Portal.sql" >/dev/null
 export MYPOLICY_DB="Data Source=127.0.0.1,$db_port;Initial Catalog=portal;User ID=postgres"
+
+key() { echo "${1:-}$(od -An -tx1 -N16 /dev/urandom | tr -d ' \n')"; }
+export MYPOLICY_TWILIO_SID=$(key AC) MYPOLICY_TWILIO_TOKEN=$(key) MYPOLICY_SENDGRID_KEY=$(key SG.) MYPOLICY_PAYCLOUD_KEY=$(key)
+standin_port=$(free_port)
+export MYPOLICY_STANDIN="http://127.0.0.1:$standin_port"
+dotnet build -v q -nologo "$root/stubs/StandIn" >/dev/null
+dotnet "$root/stubs/StandIn/bin/Debug/net10.0/StandIn.dll" --urls "$MYPOLICY_STANDIN" &
+standin=$!
+for _ in $(seq 100); do
+    (exec 3<>"/dev/tcp/127.0.0.1/$standin_port") 2>/dev/null && break
+    sleep 0.2
+done
 
 set +e
 "$@"

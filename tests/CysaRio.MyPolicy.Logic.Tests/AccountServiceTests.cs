@@ -20,7 +20,7 @@ public class AccountServiceTests
     public AccountServiceTests()
     {
         persistence = new AccountPersistence(provider, new NullCacheProvider());
-        var twilio = new TwilioPersistence(new TwilioProvider(Microsoft.Extensions.Options.Options.Create(new TwilioOptions())));
+        var twilio = new TwilioPersistence(new TwilioProvider(Microsoft.Extensions.Options.Options.Create(StandIn.Twilio)));
         service = new AccountService(persistence, NullLogger<AccountService>.Instance, twilio);
     }
 
@@ -122,16 +122,42 @@ public class AccountServiceTests
     }
 
     [Fact]
-    public void SignInRequestIsReadBackByItsIdAndByItsCode()
+    public void SignInCodeRequestIsStoredAndTexted()
     {
         var request = new MFARequest { AccessCode = Random.Shared.Next(100000, 999999), Email = "ana@example.com", Password = "secret" };
-        persistence.InsertMFARequest(request);
+        string phone = "+1787" + Random.Shared.Next(1000000, 9999999);
 
+        var response = service.InsertMFARequest(Request(new MFARequestData { AccountPhoneNumber = phone, mfaRequest = request }));
+
+        Assert.Empty(response.Errors);
         var byId = persistence.SelectMFARequestByRequestId(request.RequestId).Single();
-        var byCode = persistence.SelectMFARequestByAccessCode(request.AccessCode).Single();
-
         Assert.Equal((request.AccessCode, "ana@example.com"), (byId.AccessCode, byId.Email));
-        Assert.Equal(request.RequestId, byCode.RequestId);
+        Assert.Equal(request.RequestId, persistence.SelectMFARequestByAccessCode(request.AccessCode).Single().RequestId);
+        var sms = Assert.Single(StandIn.Outbox(phone));
+        Assert.Equal($"MyPolicy Authentication Code: {request.AccessCode}", sms.GetProperty("text").GetString());
+        Assert.Equal("+15555550199", sms.GetProperty("from").GetString());
+    }
+
+    [Fact]
+    public void BadPhoneNumberIsAnErrorAndTheRequestStaysStored()
+    {
+        var request = new MFARequest { AccessCode = 123456, Email = "ana@example.com", Password = "secret" };
+
+        var response = service.InsertMFARequest(Request(new MFARequestData { AccountPhoneNumber = "not a phone", mfaRequest = request }));
+
+        Assert.Single(response.Errors);
+        Assert.NotNull(persistence.SelectMFARequestByRequestId(request.RequestId));
+    }
+
+    [Fact]
+    public void OneTimePasscodeIsTexted()
+    {
+        string phone = "+1939" + Random.Shared.Next(1000000, 9999999);
+
+        service.SendSMSMessage(Request(new MFARequestData { AccountPhoneNumber = phone, mfaRequest = new MFARequest { AccessCode = 550123 } }));
+
+        var sms = Assert.Single(StandIn.Outbox(phone));
+        Assert.StartsWith("Your One Time passcode for the Example Coverage customer portal is: 550123.", sms.GetProperty("text").GetString());
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Mail;
 using System.Threading.Tasks;
 using CysaRio.Sendgrid;
@@ -19,11 +20,14 @@ public class ClaimsProcessor
     }
 
     /// <summary>
-    /// Builds a single-recipient claim notification; html_path and text_path are handed to
-    /// BuildMessage as they are, with nothing read or substituted here.
+    /// Builds a single-recipient claim notification from the templates at html_path and text_path,
+    /// with nothing substituted here.
     /// </summary>
     public async Task sendClaimsEmail(string email_address, string display_name, string html_path, string text_path)
     {
+        string html_message = File.ReadAllText(html_path);
+        string text_message = File.ReadAllText(text_path);
+
         List<MailAddress> recipients = new List<MailAddress>()
         {
             new MailAddress(email_address, display_name)
@@ -31,7 +35,7 @@ public class ClaimsProcessor
 
         SendGrid.Helpers.Mail.SendGridMessage sendgrid_message = sendgridPersistence.BuildMessage(recipients,
             new MailAddress("noreply@jalvinex.example"),
-            "new Claim submitted", text_path, html_path);
+            "new Claim submitted", text_message, html_message);
 
         // A non-success status from SendGrid becomes a SendgridException, so callers see a failed
         // send as an exception rather than a return value.
