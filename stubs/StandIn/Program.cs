@@ -24,7 +24,7 @@ var tokens = new ConcurrentDictionary<string, Payment>();
 void Keep(Message message)
 {
     outbox.Enqueue(message);
-    Console.WriteLine($"{message.Service}: {message.From} -> {message.To}: {message.Subject} {message.Text}");
+    Console.WriteLine($"{message.Service}: {message.From} -> {message.To}: {message.Subject ?? message.Text}");
 }
 
 string NewId(string prefix) => prefix + Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
