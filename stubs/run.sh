@@ -50,7 +50,4 @@ for _ in $(seq 100); do
     sleep 0.2
 done
 
-set +e
 "$@"
-code=$?
-exit $code
