@@ -96,14 +96,16 @@ LANGUAGE sql AS $$
     INSERT INTO portal.Account (Email, Username, Password, IPAddress) VALUES ($1, $2, $3, $4) RETURNING AccountId;
 $$;
 
-CREATE FUNCTION portal.UpdateAccount(AccountId integer, Email text, Username text, PhoneNumber text,
+-- The account selects return no password, so a null one keeps the stored password.
+CREATE FUNCTION portal.UpdateAccount(AccountId integer, Email text, Username text, Password text, PhoneNumber text,
     BirthDate timestamp, DriversLicenceNumber text, ZipCode text, UserActive boolean, PolicyNumber text,
     DisplayName text, MFAEnable boolean, LanguagePreference text, ReceiveEmailNotifications boolean,
     ReceiveTextNotifications boolean) RETURNS void
 LANGUAGE sql AS $$
-    UPDATE portal.Account SET Email = $2, Username = $3, PhoneNumber = $4, BirthDate = $5, DriversLicenceNumber = $6,
-        ZipCode = $7, UserActive = $8, PolicyNumber = $9, DisplayName = $10, MFAEnable = $11,
-        LanguagePreference = $12, ReceiveEmailNotifications = $13, ReceiveTextNotifications = $14
+    UPDATE portal.Account SET Email = $2, Username = $3, Password = COALESCE($4, Password), PhoneNumber = $5,
+        BirthDate = $6, DriversLicenceNumber = $7, ZipCode = $8, UserActive = $9, PolicyNumber = $10,
+        DisplayName = $11, MFAEnable = $12, LanguagePreference = $13, ReceiveEmailNotifications = $14,
+        ReceiveTextNotifications = $15
     WHERE AccountId = $1;
 $$;
 

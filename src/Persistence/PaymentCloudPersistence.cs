@@ -58,8 +58,8 @@ namespace CysaRio.MyPolicy.Logic.Persistence
                 //PayCloud is delaying the return of the validation data, so a couple tries at getting a proper response from the view method is needed.
                 for (int attempts = 1; attempts <= 3; attempts++)
                 {
-                    // Up to three View calls; the loop exits as soon as the status leaves
-                    // "active", and a third "active" reply throws.
+                    // Up to three View calls a second apart; the loop exits as soon as the status
+                    // leaves "active", and a third "active" reply throws.
                     string response2 = await provider.View(token);
 
                     var view = JsonConvert.DeserializeObject<RequestSaleResponse>(response2);
@@ -76,6 +76,8 @@ namespace CysaRio.MyPolicy.Logic.Persistence
                     {
                         throw new Exception("Unspecified error processing payment token. Check with Vendor.");
                     }
+
+                    await Task.Delay(TimeSpan.FromSeconds(1));
                 }
             }
 

@@ -88,6 +88,7 @@ namespace CysaRio.MyPolicy.Logic.Providers
                 AddParameter(cmd, "@AccountId", SqlDbType.Int, AccountId);
                 AddParameter(cmd, "@Email", SqlDbType.VarChar, Email);
                 AddParameter(cmd, "@Username", SqlDbType.VarChar, Username);
+                AddParameter(cmd, "@Password", SqlDbType.VarChar, Password);
                 AddParameter(cmd, "@PhoneNumber", SqlDbType.VarChar, PhoneNumber);
                 // BirthDate is sent as DateTime, so a null value is passed on as it is.
                 AddParameter(cmd, "@BirthDate", SqlDbType.DateTime, BirthDate);

@@ -234,8 +234,7 @@ namespace CysaRio.MyPolicy.Logic.Services
             ArgumentNullException.ThrowIfNull(request, nameof(request));
             ArgumentNullException.ThrowIfNull(request.RequestData, nameof(request.RequestData));
 
-            // Failures are logged and swallowed, and the method returns nothing, so callers cannot
-            // tell whether the petition was stored.
+            // Failures are logged and passed on to the caller.
             try
             {
                 persistence.insertMFAPetition(request.RequestData);
@@ -243,6 +242,7 @@ namespace CysaRio.MyPolicy.Logic.Services
             catch (Exception ex)
             {
                 logger.LogError(ex, ex.Message);
+                throw;
             }
         }
 

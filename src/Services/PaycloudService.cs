@@ -25,16 +25,7 @@ namespace CysaRio.MyPolicy.Logic.Services
 
         public async Task Confirm(string? paymentToken)
         {
-            // Any failure to confirm is silently ignored, so the caller never learns that
-            // confirmation did not happen.
-            try
-            {
-                await persistence.Confirm(paymentToken);
-            }
-            catch
-            {
-
-            }
+            await persistence.Confirm(paymentToken);
         }
     }
 }

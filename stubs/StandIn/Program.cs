@@ -107,9 +107,10 @@ app.MapPost("/paycloud/payments/sale/{token}", async (string token, HttpRequest 
         if (payment.TransId != null)
             return Refused("409", "The payment token was already used.");
         payment.TransId = NewId("tr_");
-        var answer = View(token, payment with { Status = "active" });
-        payment.Status = "settled";
-        return Data(answer);
+        payment.Status = "active";
+        // Like the gateway, a view shows the sale settled only some moments later.
+        _ = Task.Delay(500).ContinueWith(_ => { lock (payment) if (payment.Status == "active") payment.Status = "settled"; });
+        return Data(View(token, payment));
     }
 });
 

@@ -43,6 +43,7 @@ public class AccountServiceTests
         account.PhoneNumber = "+15555550100";
         account.BirthDate = new DateTime(1990, 5, 17);
         account.UserActive = true;
+        account.Password = "chosen";
         Assert.Empty(service.SaveAccount(Request(account)).Errors);
 
         var stored = service.GetAccount(Request(id)).ResponseData;
@@ -51,12 +52,13 @@ public class AccountServiceTests
         Assert.Equal("+15555550100", stored.PhoneNumber);
         Assert.Equal(new DateTime(1990, 5, 17), stored.BirthDate);
         Assert.True(stored.UserActive);
+        Assert.NotNull(service.Login(Request(new LoginData { Username = account.Email, Password = "chosen" })).ResponseData);
     }
 
     [Fact]
     public void UpdateAccountWritesTheProfile()
     {
-        var account = NewAccount();
+        var account = service.GetAccount(Request(NewAccount().AccountId)).ResponseData;
         account.DisplayName = "Ana Ruiz";
         account.ZipCode = "00901";
         account.MFAEnable = true;
@@ -68,6 +70,7 @@ public class AccountServiceTests
         var stored = service.SelectAccountByEmail(Request(account.Email)).ResponseData;
         Assert.Equal(("Ana Ruiz", "00901", true, "es", true, false),
             (stored.DisplayName, stored.ZipCode, stored.MFAEnable, stored.LanguagePreference, stored.ReceiveTextNotifications, stored.ReceiveEmailNotifications));
+        Assert.NotNull(service.Login(Request(new LoginData { Username = account.Email, Password = "secret" })).ResponseData);
     }
 
     [Fact]

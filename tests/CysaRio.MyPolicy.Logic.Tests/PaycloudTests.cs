@@ -17,10 +17,15 @@ public class PaycloudTests
 
     public PaycloudTests()
     {
+        service = Service(StandIn.Address + "/paycloud");
+    }
+
+    private static PaycloudService Service(string domain)
+    {
         var factory = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
-        var options = new PaycloudOptions { Domain = StandIn.Address + "/paycloud", PrivateKey = PrivateKey };
+        var options = new PaycloudOptions { Domain = domain, PrivateKey = PrivateKey };
         var provider = new PaymentCloudProvider(NullLogger<PaymentCloudProvider>.Instance, Microsoft.Extensions.Options.Options.Create(options), factory);
-        service = new PaycloudService(new PaycloudPersistence(provider));
+        return new PaycloudService(new PaycloudPersistence(provider));
     }
 
     /// <summary>
@@ -61,5 +66,13 @@ public class PaycloudTests
         await Assert.ThrowsAsync<PaymentDeclinedException>(() => service.Sale(revoked, "PA-1001"));
         await Assert.ThrowsAsync<PaymentDeclinedException>(() => service.Sale("tok_unknown", "PA-1001"));
         await Assert.ThrowsAsync<PaymentDeclinedException>(() => service.Sale(spent, "PA-1001"));
+    }
+
+    [Fact]
+    public async Task ConfirmationThatFailsThrows()
+    {
+        string token = await Token("4111111111111111");
+
+        await Assert.ThrowsAsync<HttpRequestException>(() => Service(StandIn.Address + "/offline").Confirm(token));
     }
 }
