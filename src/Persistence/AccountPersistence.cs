@@ -289,9 +289,9 @@ public class AccountPersistence : AbstractPersistence
     /// <summary>
     /// Writes the generated RequestId back onto the passed object.
     /// </summary>
-    public virtual void InsertMFARequest(MFARequest mFARequest)
+    public virtual void InsertMFARequest(MFARequest mfaRequest)
     {
-        mFARequest.RequestId = Layer.InsertMFARequest(mFARequest.AccessCode, mFARequest.Email, mFARequest.Password);
+        mfaRequest.RequestId = Layer.InsertMFARequest(mfaRequest.AccessCode, mfaRequest.Email, mfaRequest.Password);
     }
 
     public virtual List<MFARequest> SelectMFARequestByRequestId(int RequestId)
@@ -310,9 +310,9 @@ public class AccountPersistence : AbstractPersistence
         return rows.AsEnumerable().Select(X => BuildMFARequest(X)).ToList();
     }
 
-    public virtual void InsertMFALog(MFALogs mFALogs)
+    public virtual void InsertMFALog(MFALogs mfaLogs)
     {
-        mFALogs.LogId = Layer.InsertMFALog(mFALogs.PolicyNumber, mFALogs.CustomerName, mFALogs.LogDescription, mFALogs.IPAddress);
+        mfaLogs.LogId = Layer.InsertMFALog(mfaLogs.PolicyNumber, mfaLogs.CustomerName, mfaLogs.LogDescription, mfaLogs.IPAddress);
     }
 
     public virtual List<MFALogs> SelectMFALogByLogId(int LogId)
@@ -333,18 +333,18 @@ public class AccountPersistence : AbstractPersistence
         Layer.DeleteForgotPasswordPetition(forgottenKey);
     }
 
-    public void insertMFAPetition(MFAPetition mFAPetition)
+    public void insertMFAPetition(MFAPetition mfaPetition)
     {
-        Layer.InsertMFAPetition(mFAPetition.UserId, mFAPetition.Code);
+        Layer.InsertMFAPetition(mfaPetition.UserId, mfaPetition.Code);
     }
 
     /// <summary>
     /// Returns null when no row matches or when the first row is older than ten minutes; e.g. a
     /// code added at 12:00 is rejected from 12:10 on.
     /// </summary>
-    public MFAPetition VerifyCode(MFAPetition mFAPetition)
+    public MFAPetition VerifyCode(MFAPetition mfaPetition)
     {
-        DataTable dataTable = Layer.VerifyCode(mFAPetition.UserId, mFAPetition.Code);
+        DataTable dataTable = Layer.VerifyCode(mfaPetition.UserId, mfaPetition.Code);
         if (dataTable.IsNullOrEmpty())
             return null;
 

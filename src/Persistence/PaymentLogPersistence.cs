@@ -14,9 +14,9 @@ namespace CysaRio.MyPolicy.Logic.Persistence
         {
             get { return "PaymentLogPersistence"; }
         }
-        public PaymentLogPersistence(IPaymentLogProvider policyProvider) : base(new NullCacheProvider())
+        public PaymentLogPersistence(IPaymentLogProvider paymentLogProvider) : base(new NullCacheProvider())
         {
-            _paymentLogProvider = policyProvider;
+            _paymentLogProvider = paymentLogProvider;
         }
 
         /// <summary>

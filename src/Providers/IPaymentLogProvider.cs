@@ -28,7 +28,7 @@ namespace CysaRio.MyPolicy.Logic.Providers
         /// </summary>
         System.Data.DataTable SelectPaymentLog(int paymentLogId);
 
-        System.Data.DataTable SelectPaymentLogByThirdPartyCallID(int thirdPartyCallI);
+        System.Data.DataTable SelectPaymentLogByThirdPartyCallID(int thirdPartyCallID);
 
     }
 }

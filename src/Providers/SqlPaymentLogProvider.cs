@@ -106,13 +106,11 @@ namespace CysaRio.MyPolicy.Logic.Providers
             }
         }
 
-        public DataTable SelectPaymentLogByThirdPartyCallID(int thirdPartyCallI)
+        public DataTable SelectPaymentLogByThirdPartyCallID(int thirdPartyCallID)
         {
             using (SqlCommand cmd = NewSproc("[Portal].[SelectPaymentLogByThirdPartyCallID]"))
             {
-                // The parameter name differs from the other provider, but the same procedure
-                // parameter is sent.
-                AddParameter(cmd, "@ThirdPartyCallID", SqlDbType.Int, thirdPartyCallI);
+                AddParameter(cmd, "@ThirdPartyCallID", SqlDbType.Int, thirdPartyCallID);
                 return FillTable(cmd);
             }
         }
