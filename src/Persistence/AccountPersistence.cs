@@ -210,13 +210,11 @@ public class AccountPersistence : AbstractPersistence
         {
             throw new Exception(nameof(Account));
         }
-        return;
     }
 
     public virtual void UpdateAccount(Account account)
     {
         Layer.UpdateAccount(account.AccountId, account.Email, account.Username, account.Password, account.PhoneNumber, account.BirthDate, account.DriversLicenceNumber, account.ZipCode, account.UserActive, account.PolicyNumber, account.DisplayName, account.MFAEnable, account.LanguagePreference, account.ReceiveEmailNotifications, account.ReceiveTextNotifications);
-        return;
     }
 
     /// <summary>
@@ -231,7 +229,6 @@ public class AccountPersistence : AbstractPersistence
             return;
         }
         UpdateAccount(account);
-        return;
     }
 
     public virtual List<Account> SelectAccountByCustomerGuid(String CustomerGuid)

@@ -60,15 +60,13 @@ namespace CysaRio.MyPolicy.Logic.Persistence
                 {
                     // Up to three View calls a second apart; the loop exits as soon as the status
                     // leaves "active", and a third "active" reply throws.
-                    string response2 = await provider.View(token);
+                    string viewResponse = await provider.View(token);
 
-                    var view = JsonConvert.DeserializeObject<RequestSaleResponse>(response2);
-
-                    var newView = view?.data;
+                    var view = JsonConvert.DeserializeObject<RequestSaleResponse>(viewResponse);
 
                     // An unparsable View reply becomes an empty status, which ends the loop and is
                     // not treated as revoked.
-                    status = newView?.payment_token_status ?? String.Empty;
+                    status = view?.data?.payment_token_status ?? String.Empty;
 
                     if (status != "active") break;
 

@@ -60,8 +60,7 @@ namespace CysaRio.MyPolicy.Logic.Providers
         public override SqlCommand NewSproc(string text)
         {
             // Adds nothing to the base behaviour.
-            SqlCommand result = base.NewSproc(text);
-            return result;
+            return base.NewSproc(text);
         }
 
         public int InsertAccount(string Email, string Username, string Password, string IPAddress)

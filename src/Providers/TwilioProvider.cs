@@ -28,7 +28,7 @@ public class TwilioProvider
         // always the ones held by this instance.
         Twilio.TwilioClient.Init(accountSID, authToken);
 
-        var msg = Twilio.Rest.Api.V2010.Account.MessageResource.Create(
+        Twilio.Rest.Api.V2010.Account.MessageResource.Create(
             body: message,
             from: new Twilio.Types.PhoneNumber(this.SMSNumber),
             to: new Twilio.Types.PhoneNumber(phoneNumber)

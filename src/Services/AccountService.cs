@@ -256,8 +256,7 @@ namespace CysaRio.MyPolicy.Logic.Services
             {
                 // A null result is passed back as-is. Callers have to read a null ResponseData as
                 // a failed verification, because no error is added in that case.
-                var verifyResponse = persistence.VerifyCode(request.RequestData);
-                response.ResponseData = verifyResponse;
+                response.ResponseData = persistence.VerifyCode(request.RequestData);
             }
             catch (Exception ex)
             {
